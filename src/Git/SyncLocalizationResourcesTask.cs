@@ -178,8 +178,9 @@ namespace NorveVia.Platform.Localization.Build.Git
 
     private static string GetScopeFilePath(DirectoryStructure directoryStructure, string scope)
     {
-      // Throws if no lookup candidate exists, because First has no fallback.
-      return directoryStructure.GetTextFilePathLookupList(scope + ExtensionPostfix).First(File.Exists);
+      // Without an existing candidate, the most specific one is returned; callers check File.Exists.
+      var lookupList = directoryStructure.GetTextFilePathLookupList(scope + ExtensionPostfix);
+      return lookupList.FirstOrDefault(File.Exists) ?? lookupList.First();
     }
 
     /// <summary>
