@@ -75,8 +75,8 @@ namespace NorveVia.Platform.Localization.Build
                 return false;
             }
 
-            // Only the counts are compared here. Except and Intersect depend on how
-            // HashTranslationFile defines equality.
+            // Only the counts are compared here. Except and Intersect match files by name, the
+            // equality that HashTranslationFile defines.
             if (referenceHashTranslationFiles.Count() != hashTranslationFiles.Count())
             {
                 Log.LogMessage(MessageImportance.High, "Culture '{0}' contains fewer localization files than reference culture '{1}'.", validateСulture.FullName, referenceCulture.FullName);

@@ -39,6 +39,19 @@ namespace NorveVia.Platform.Localization.Build.CommonStructs
       ParameterHashesDictionary = parameterHashesDictionary;
     }
     
+    /// <summary>
+    /// Files are equal when their names are, so Except and Intersect match files by name.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+      return obj is HashTranslationFile other && other.FileName == FileName;
+    }
+
+    public override int GetHashCode()
+    {
+      return FileName.GetHashCode();
+    }
+
     HashTranslationFile()
     {
       FileName = "";
