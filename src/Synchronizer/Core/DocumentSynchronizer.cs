@@ -122,9 +122,8 @@ namespace NorveVia.Platform.Localization.Build.Synchronizer.Core
                     if (isHead)
                     {
                         // Each insert goes right before the anchor and pushes it down, so
-                        // inserting in reverse leaves the run in master order. For the example, C
-                        // is inserted before D, then B before D, giving A,B,C,D.
-                        newKeys.Reverse();
+                        // inserting in master order leaves the run in master order. For the
+                        // example, B is inserted before D, then C before D, giving A,B,C,D.
                         // The anchor can be a key added by an earlier run. Such a key is in the
                         // name set but not in the original document, so this lookup throws.
                         var tailKey = document.GetKeyByName(keyEnumerator.Current.Name);
