@@ -22,7 +22,7 @@ namespace NorveVia.Platform.Localization.Build.Tests
         }
 
         [Fact]
-        public void TargetFilesGetTheSourceIdsAndSizesPositionsLosesNone()
+        public void TargetFilesGetTheSourceIdsAndSizesPositionsKeepsItsOwn()
         {
             using var tree = new TempTree();
             tree.Write("en-US/Setup.wxl", Wxl("A", "Alpha", "B", "Beta", "C", "Gamma"));
@@ -35,7 +35,7 @@ namespace NorveVia.Platform.Localization.Build.Tests
 
             Assert.True(task.Execute());
             Assert.Equal(new[] { "A=A NOT TRANSLATED", "B=Beta (de)", "C=C NOT TRANSLATED" }, Strings(tree.Read("de-DE/Setup.wxl")));
-            Assert.Contains("Height=20", Strings(tree.Read("de-DE/ui/SizesPositions.wxl")));
+            Assert.Equal(new[] { "Height=20" }, Strings(tree.Read("de-DE/ui/SizesPositions.wxl")));
             Assert.False(tree.Exists("fr-FR/Setup.wxl"));
         }
     }

@@ -3,12 +3,12 @@ using System;
 namespace NorveVia.Platform.Localization.Build.Synchronizer.Core
 {
   /// <summary>
-  /// DetectAdditions is zero, so it is not a testable bit; HasFlag(DetectAdditions) is always true.
+  /// Each step is a bit of its own, so any of them can be left out.
   /// </summary>
   [Flags]
   public enum DocumentSynchronizerOptions
   {
-    DetectAdditions = 0,
+    DetectAdditions = 4,
     DetectDeletions = 1,
     DetectUpdates = 2,
     DetectAllChanges = DetectAdditions | DetectDeletions | DetectUpdates
