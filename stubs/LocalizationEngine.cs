@@ -31,18 +31,20 @@ namespace NorveVia.UI.Core.Localization.Engine
 
     public static class CultureWithCustomTailParser
     {
+        private static readonly HashSet<string> KnownCultures =
+            new HashSet<string>(CultureInfo.GetCultures(CultureTypes.AllCultures).Select(culture => culture.Name), StringComparer.OrdinalIgnoreCase);
+
         /// <summary>
         /// The longest leading dash-separated part that is a known culture is the culture and the
         /// rest the tail; without a known part the whole name is the culture.
         /// </summary>
         public static CultureWithCustomTail Parse(string name)
         {
-            var knownCultures = new HashSet<string>(CultureInfo.GetCultures(CultureTypes.AllCultures).Select(culture => culture.Name), StringComparer.OrdinalIgnoreCase);
             var parts = name.Split('-');
             for (var count = parts.Length; count > 0; count--)
             {
                 var cultureName = string.Join("-", parts, 0, count);
-                if (knownCultures.Contains(cultureName))
+                if (KnownCultures.Contains(cultureName))
                 {
                     return new CultureWithCustomTail(cultureName, string.Join("-", parts, count, parts.Length - count));
                 }
