@@ -106,14 +106,14 @@ namespace NorveVia.Platform.Localization.Build
     public static class Helpers
     {
         /// <summary>
-        /// Moves the first scope equal to "common" (any case) to the front and keeps the others in
-        /// order; for example, [a, Common, b] becomes [Common, a, b]. Without it, the input order
-        /// is returned unchanged.
+        /// Moves the first scope, or scope file path, named "common" (any case) to the front and
+        /// keeps the others in order; for example, [a, Common, b] becomes [Common, a, b]. Without
+        /// it, the input order is returned unchanged.
         /// </summary>
         public static IEnumerable<string> PlaceCommonScopeFirst(this IEnumerable<string> scopes)
         {
             var scopesList = scopes.ToList();
-            var commonScopeIndex = scopesList.FindIndex(scope => string.Compare(scope, "common", StringComparison.OrdinalIgnoreCase) == 0);
+            var commonScopeIndex = scopesList.FindIndex(scope => string.Compare(Path.GetFileNameWithoutExtension(scope), "common", StringComparison.OrdinalIgnoreCase) == 0);
             if (commonScopeIndex != -1)
             {
                 var value1 = scopesList[commonScopeIndex];

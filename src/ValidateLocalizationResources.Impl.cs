@@ -75,9 +75,8 @@ namespace NorveVia.Platform.Localization.Build
                 return false;
             }
 
-            // Only the counts are compared here. Except and Intersect match files by name, the
-            // equality that HashTranslationFile defines.
-            if (referenceHashTranslationFiles.Count() != hashTranslationFiles.Count())
+            // Except and Intersect match files by name, the equality that HashTranslationFile defines.
+            if (referenceHashTranslationFiles.Except(hashTranslationFiles).Any())
             {
                 Log.LogMessage(MessageImportance.High, "Culture '{0}' contains fewer localization files than reference culture '{1}'.", validateСulture.FullName, referenceCulture.FullName);
 
@@ -91,22 +90,19 @@ namespace NorveVia.Platform.Localization.Build
                 referenceHashTranslationFiles = referenceHashTranslationFiles.Intersect(hashTranslationFiles);
             }
 
-            // The two sequences are walked in step and paired by position, not by file name. The
-            // pairing is correct only when both lists hold the same files in the same order.
-            var hashEnumerator = hashTranslationFiles.GetEnumerator();
+            // Each reference file is paired with the culture's file of the same name; after the
+            // intersection above, the culture has one for every reference file.
             var refrenceEnumerator = referenceHashTranslationFiles.GetEnumerator();
 
             var hasMore = refrenceEnumerator.MoveNext();
-            // Its result is ignored. If the culture has fewer files than the reference after the
-            // intersection, Current is read past the end.
-            hashEnumerator.MoveNext();
             while(hasMore)
             {
+                var hashTranslationFile = hashTranslationFiles.First(file => file.Equals(refrenceEnumerator.Current));
                 var referenceHashDictionary = refrenceEnumerator.Current.ParameterHashesDictionary;
-                var hashDictionary = hashEnumerator.Current.ParameterHashesDictionary;
+                var hashDictionary = hashTranslationFile.ParameterHashesDictionary;
 
                 var referenceFileName = refrenceEnumerator.Current.FileName;
-                var fileName = hashEnumerator.Current.FileName;
+                var fileName = hashTranslationFile.FileName;
 
                 if (referenceHashDictionary.Count != hashDictionary.Count)
                 {
@@ -127,12 +123,11 @@ namespace NorveVia.Platform.Localization.Build
                             {
                                 var hashes = hashDictionary[referenceKeyAndHashes.Key];
                                 var referenceHashes = referenceKeyAndHashes.Value;
-                                // The difference is taken from the larger set against the smaller,
-                                // so parameters that exist only in the smaller set are not listed.
-                                // For example, {a,b} against {a,c} reports just "b" or just "c".
+                                // Parameters found in only one of the two sets are listed, larger
+                                // set's first; for example, {a,b} against {a,c} reports "b, c".
                                 var shorterList = hashes.Count > referenceHashes.Count ? referenceHashes : hashes;
                                 var longerList = hashes.Count > referenceHashes.Count ? hashes : referenceHashes;
-                                var diff = longerList.Except(shorterList).ToArray();
+                                var diff = longerList.Except(shorterList).Concat(shorterList.Except(longerList)).ToArray();
 
                                 Log.LogError(@"Culture '{0}' contains a different set of parameters than reference culture '{1}'."
                                     +  " Error translation key: '{2}' in file {3}."
@@ -143,7 +138,6 @@ namespace NorveVia.Platform.Localization.Build
                 }
 
                 hasMore = refrenceEnumerator.MoveNext();
-                hashEnumerator.MoveNext();
             }
             return true;
         }        

@@ -1,3 +1,4 @@
+using System.IO;
 using NorveVia.Platform.Localization.Build.Git;
 using Xunit;
 
@@ -39,9 +40,10 @@ namespace NorveVia.Platform.Localization.Build.Tests
         }
 
         [Fact]
-        public void AListedScopeThatTheSourceLacksIsOnlyWarnedOf()
+        public void ScopesThatTheSourceLacksAreSkippedAndAListedOneIsWarnedOf()
         {
             using var tree = CreateTree();
+            File.Delete(tree.FullPath("en-US/locs/common.lt"));
             var buildEngine = new BuildEngine();
             var task = CreateTask(tree, buildEngine);
             task.ScopeListOption = "Main,nosuch";

@@ -1,4 +1,3 @@
-using System;
 using NorveVia.Platform.Localization.Build.Git;
 using Xunit;
 
@@ -43,12 +42,12 @@ namespace NorveVia.Platform.Localization.Build.Tests
         }
 
         [Fact]
-        public void AnEmptyProductNameStopsTheTask()
+        public void SpacesAndATrailingSeparatorInTheListsAreSkipped()
         {
             using var tree = CreateProductTree();
 
-            var exception = Assert.Throws<ArgumentException>(() => CreateTask(tree, "de-DE", "Av;").Execute());
-            Assert.Equal("productSpecificDirectoryName must not be null or white space", exception.Message);
+            Assert.True(CreateTask(tree, " de-DE;", "Av, ").Execute());
+            Assert.Equal("a = 'A (Av)'\nb = 'B'\nc = 'C'\n", tree.Read("de-DE/Av/locs/main.lt"));
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Xml.Linq;
 using NorveVia.Platform.Localization.Build.Git;
+using NorveVia.Platform.Localization.Build.Synchronizer.Core;
+using NorveVia.Platform.Localization.Build.Synchronizer.Wxl;
 using Xunit;
 
 namespace NorveVia.Platform.Localization.Build.Tests
@@ -37,6 +39,16 @@ namespace NorveVia.Platform.Localization.Build.Tests
             Assert.Equal(new[] { "A=A NOT TRANSLATED", "B=Beta (de)", "C=C NOT TRANSLATED" }, Strings(tree.Read("de-DE/Setup.wxl")));
             Assert.Equal(new[] { "Height=20" }, Strings(tree.Read("de-DE/ui/SizesPositions.wxl")));
             Assert.False(tree.Exists("fr-FR/Setup.wxl"));
+        }
+
+        [Fact]
+        public void AnUpdatedKeyGetsTheNewValue()
+        {
+            var editor = new Document(Wxl("A", "Alpha", "B", "Beta")).CreateDocumentEditor();
+
+            editor.UpdateKey(new Key("A", "A NOT TRANSLATED"));
+
+            Assert.Equal(new[] { "A=A NOT TRANSLATED", "B=Beta" }, Strings(editor.SaveChanges().ToString()));
         }
     }
 }

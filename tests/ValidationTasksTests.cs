@@ -58,6 +58,7 @@ namespace NorveVia.Platform.Localization.Build.Tests
         {
             using var tree = CreateTree("a = 'Öffnen'\nb = 'Schließen'\nc = $count\nd = 'Hallo'\n");
             tree.Write("en-US/locs/about.lt", "v = 'Version'\n");
+            tree.Write("de-DE/locs/about_de.lt", "w = 'Info'\n");
             var buildEngine = new BuildEngine();
 
             Validate(tree, buildEngine);

@@ -95,9 +95,8 @@ namespace NorveVia.Platform.Localization.Build.Git
 
       using (new SetCurrentDirectory(RootUri))
       {
-        // Both comma and semicolon separate locales; an empty item is passed on as a locale as it
-        // stands.
-        var targetLocaleList = TargetLocaleList.Split(',', ';');
+        // Both comma and semicolon separate locales; items are trimmed and empty ones skipped.
+        var targetLocaleList = TargetLocaleList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
         foreach (var targetLocale in targetLocaleList)
         {

@@ -61,11 +61,10 @@ namespace NorveVia.Platform.Localization.Build.Git
         {
             using (new AddTraceListener(new TaskTraceListener(Log)))
             {
-                // Entries are not trimmed, so a space after a separator stays part of the name and
-                // reaches the whitespace check unchanged.
-                foreach (var localeName in TargetLocaleList.Split(',', ';'))
+                // Entries are trimmed and empty ones skipped, so "de-DE, fr-FR;" names two locales.
+                foreach (var localeName in TargetLocaleList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                 {
-                    foreach (var productName in ProductNameList.Split(',', ';'))
+                    foreach (var productName in ProductNameList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                     {
                         Run(localeName, productName);
                     }
@@ -76,7 +75,7 @@ namespace NorveVia.Platform.Localization.Build.Git
 
         private void Run(string localeName, string productName)
         {
-            // An empty entry, as from a trailing separator, throws here and stops the whole task.
+            // A name that is empty or white space throws here and stops the whole task.
             Guard.ArgumentIsNotNullOrWhiteSpace(localeName, "localeName must not be null or white space");
             Guard.ArgumentIsNotNullOrWhiteSpace(productName, "productName must not be null or white space");
 

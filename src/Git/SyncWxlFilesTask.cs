@@ -89,7 +89,7 @@ namespace NorveVia.Platform.Localization.Build.Git
                     new HashSet<string>(),
                     keyName => keyName + " NOT TRANSLATED");
 
-                foreach (var targetLocale in TargetLocaleList.Split(','))
+                foreach (var targetLocale in TargetLocaleList.Split(',', StringSplitOptions.TrimEntries))
                 {
                     // The path relative to the source locale root is rebuilt under each target
                     // locale. For example, root/en/a/b.wxl becomes root/de/a/b.wxl for the de

@@ -31,7 +31,7 @@ namespace NorveVia.Platform.Localization.Build.Synchronizer.Lt
                 // The excerpt starts up to 20 characters before the failure point and is capped so
                 // Substring stays within the content.
                 throw new System.IO.InvalidDataException(
-                    $"Parse error at {maxRollbackPos}: \"{content.Substring(System.Math.Max(0, maxRollbackPos - 20), System.Math.Min(41, content.Length - maxRollbackPos))}\".");
+                    $"Parse error at {maxRollbackPos}: \"{content.Substring(System.Math.Max(0, maxRollbackPos - 20), System.Math.Min(41, content.Length - System.Math.Max(0, maxRollbackPos - 20)))}\".");
             }
             _content = content;
             _items = tryParseOrNoneFlagPosAndNames.Field1;

@@ -56,7 +56,7 @@ namespace NorveVia.Platform.Localization.Build.Synchronizer.Wxl
 
         public void UpdateKey(Key key)
         {
-            GetXElement(key).SetValue(new XCData(key.Value));
+            GetXElement(key).ReplaceNodes(new XCData(key.Value));
             _editCount++;
         }
 
