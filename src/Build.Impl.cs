@@ -130,6 +130,15 @@ namespace NorveVia.Platform.Localization.Build
         }
 
         /// <summary>
+        /// Splits a list of names, such as locales or products, on commas and semicolons; names are
+        /// trimmed and empty ones skipped, so "de-DE, fr-FR;" gives [de-DE, fr-FR].
+        /// </summary>
+        public static string[] SplitNameList(string nameList)
+        {
+            return nameList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        }
+
+        /// <summary>
         /// Splits on commas with no trimming of empty parts, so "1,,2" or a trailing comma makes
         /// int.Parse throw. For example, "3,5" gives [3, 5].
         /// </summary>

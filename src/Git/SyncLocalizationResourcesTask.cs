@@ -95,8 +95,7 @@ namespace NorveVia.Platform.Localization.Build.Git
 
       using (new SetCurrentDirectory(RootUri))
       {
-        // Both comma and semicolon separate locales; items are trimmed and empty ones skipped.
-        var targetLocaleList = TargetLocaleList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var targetLocaleList = Helpers.SplitNameList(TargetLocaleList);
 
         foreach (var targetLocale in targetLocaleList)
         {

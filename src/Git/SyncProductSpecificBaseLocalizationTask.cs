@@ -61,10 +61,9 @@ namespace NorveVia.Platform.Localization.Build.Git
         {
             using (new AddTraceListener(new TaskTraceListener(Log)))
             {
-                // Entries are trimmed and empty ones skipped, so "de-DE, fr-FR;" names two locales.
-                foreach (var localeName in TargetLocaleList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                foreach (var localeName in Helpers.SplitNameList(TargetLocaleList))
                 {
-                    foreach (var productName in ProductNameList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                    foreach (var productName in Helpers.SplitNameList(ProductNameList))
                     {
                         Run(localeName, productName);
                     }

@@ -58,8 +58,8 @@ namespace NorveVia.Platform.Localization.Build.Git
 
       using (new SetCurrentDirectory(RootUri))
       {
-        var targetLocaleList = TargetLocaleList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-        var productList = ProductNameList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var targetLocaleList = Helpers.SplitNameList(TargetLocaleList);
+        var productList = Helpers.SplitNameList(ProductNameList);
 
         // Each locale is paired with each product, e.g. 2 locales and 3 products give 6 runs.
         foreach (var targetLocale in targetLocaleList)
